@@ -100,4 +100,40 @@ namespace QnAx
         /// </summary>
         public UiaError(string step, Dictionary<string, object> extra) : base(step) { Step = step; Extra = extra; }
     }
+
+    // The UIA reads that StatusUia's worker makes.
+    public static class Uia
+    {
+        /// <summary>
+        /// The UIA class name of the element for hwnd, or "" when it cannot be read.
+        /// </summary>
+        public static string ClassOf(IntPtr hwnd)
+        {
+            try { return AE.FromHandle(hwnd).Current.ClassName ?? ""; }
+            catch (Exception) { return ""; }
+        }
+
+        /// <summary>
+        /// A title with "Reception" and a class still unknown ("") or a Qt one.
+        /// </summary>
+        public static bool IsReception(string title, string cls)
+        {
+            return title.Contains("Reception") && (cls.Length == 0 || cls.StartsWith("Qt", StringComparison.Ordinal));
+        }
+
+        /// <summary>
+        /// The desktop's children; exceptions pass to the caller.
+        /// </summary>
+        public static List<TopWin> TopWindows()
+        {
+            var list = new List<TopWin>();
+            foreach (AE e in AE.RootElement.FindAll(System.Windows.Automation.TreeScope.Children, System.Windows.Automation.Condition.TrueCondition))
+            {
+                var c = e.Current;
+                list.Add(new TopWin { El = e, Hwnd = new IntPtr(c.NativeWindowHandle), Pid = c.ProcessId,
+                    Title = c.Name ?? "", Cls = c.ClassName ?? "", R = c.BoundingRectangle });
+            }
+            return list;
+        }
+    }
 }
