@@ -107,18 +107,18 @@ namespace QnAx
                     if (c.Length > 0)
                         lock (gate) classes[w.Hwnd] = new[] { w.Title, c };
                 }
-                Native.Win rec = null; var known = "";
+                Native.Win rec = null;
                 lock (gate)
                 {
                     foreach (var w in all)
                     {
                         var c = Known(w);
                         // The first match in list order wins.
-                        if (Uia.IsReception(w.Title, c)) { rec = w; known = c; break; }
+                        if (Uia.IsReception(w.Title, c)) { rec = w; break; }
                     }
                 }
-                // The probe runs only when the reception matched without a cached class.
-                if (rec != null && known.Length == 0)
+                // The probe runs whenever a reception matched.
+                if (rec != null)
                 {
                     var v = QtVisible(rec.Hwnd);
                     lock (gate) { qtHwnd = rec.Hwnd; qtVal = v; qtAt = DateTime.UtcNow; }

@@ -32,7 +32,7 @@ public class StatusUiaTests
     [Fact]
     public void ReceptionWithUIWindowChildIsQtVisible()
     {
-        Add(201, "", "Reception").AddChild(0, 201, "", "", "UIWindow1", Rect.Empty);
+        Add(201, "Qt5QWindowIcon", "Reception").AddChild(0, 201, "", "", "UIWindow1", Rect.Empty);
         Assert.True(Read(Win(201, "Reception")).QtVisibleOf(new IntPtr(201)));
     }
 
@@ -67,7 +67,7 @@ public class StatusUiaTests
     }
 
     [Fact]
-    public void ProbeFalseNullOrSkipped()
+    public void ProbeFalseOrNull()
     {
         Add(601, "", "Reception").AddChild(0, 601, "", "", "Pane", Rect.Empty);
         var s = Read(Win(601, "Reception"));
@@ -76,8 +76,6 @@ public class StatusUiaTests
         Assert.Null(s.QtVisibleOf(IntPtr.Zero));
         Add(602, "", "Reception");
         Assert.Null(Read(Win(602, "Reception")).QtVisibleOf(new IntPtr(602)));
-        Add(603, "QtWindow", "Reception").AddChild(0, 603, "", "", "UIWindow1", Rect.Empty);
-        Assert.Null(Read(Win(603, "Reception")).QtVisibleOf(new IntPtr(603)));
     }
 
     [Fact]
