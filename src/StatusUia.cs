@@ -79,7 +79,7 @@ namespace QnAx
                 bool qtKnown = (now - qtAt).TotalSeconds < FreshSec;
                 return new StatusUia(new Dictionary<IntPtr, string[]>(classes),
                     qtKnown ? qtHwnd : IntPtr.Zero,
-                    qtKnown ? qtVal : (bool?)null,
+                    qtKnown ? qtVal : null,
                     (now - topAt).TotalSeconds < FreshSec,
                     topCount);
             }
@@ -161,7 +161,7 @@ namespace QnAx
         {
             // Only the exact handle that was probed gets the value; any other handle, including
             // Zero, gets null.
-            return rec != IntPtr.Zero && rec == qh ? qv : (bool?)null;
+            return rec != IntPtr.Zero && rec == qh ? qv : null;
         }
 
         public bool UiaWindows(out int n)
