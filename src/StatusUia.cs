@@ -34,14 +34,14 @@ namespace QnAx
         /// </summary>
         private static Thread worker;
         private readonly Dictionary<IntPtr, string[]> cls;
-        private readonly IntPtr qh;
-        private readonly bool? qv;
+        private readonly IntPtr probeHwnd;
+        private readonly bool? probeVal;
         private readonly bool hasTop;
         private readonly int top;
 
         private StatusUia(Dictionary<IntPtr, string[]> c, IntPtr h, bool? v, bool ht, int t)
         {
-            cls = c; qh = h; qv = v; hasTop = ht; top = t;
+            cls = c; probeHwnd = h; probeVal = v; hasTop = ht; top = t;
         }
 
         public static StatusUia Read(List<Native.Win> ws, int waitMs)
@@ -161,7 +161,7 @@ namespace QnAx
         {
             // Only the exact handle that was probed gets the value; any other handle, including
             // Zero, gets null.
-            return rec != IntPtr.Zero && rec == qh ? qv : null;
+            return rec != IntPtr.Zero && rec == probeHwnd ? probeVal : null;
         }
 
         public bool UiaWindows(out int n)
